@@ -4,8 +4,8 @@
  * managers pick the same base folder: the program's directory in portable mode, otherwise a
  * PandocGUI folder under roaming application data. TemplateManager creates its folder tree before
  * loading, while PresetManager creates its folder only when saving. A missing or unreadable file
- * gives an empty list, and a failed save shows a message box and leaves the in-memory list
- * unchanged.
+ * gives an empty list; the next save first copies an unreadable file to a .bak file beside it. A
+ * failed save shows a message box and leaves the in-memory list unchanged.
  */
 using System;
 using System.Collections.Generic;
@@ -78,6 +78,7 @@ namespace PandocGUI
     {
         private string templatesDir;
         private string configFile;
+        private bool loadFailed;
         public List<Template> Templates { get; private set; }
 
         public TemplateManager(bool portableMode = false)
@@ -120,9 +121,10 @@ namespace PandocGUI
                 }
                 catch
                 {
-                    // A read or parse error silently discards the file's contents, and the next
-                    // save overwrites that file with the current list.
+                    // A read or parse error gives an empty list; the next save keeps the file's
+                    // contents as templates.json.bak before overwriting it.
                     Templates = new List<Template>();
+                    loadFailed = true;
                 }
             }
         }
@@ -133,7 +135,9 @@ namespace PandocGUI
             {
                 var options = new JsonSerializerOptions { WriteIndented = true };
                 string json = System.Text.Json.JsonSerializer.Serialize(Templates, options);
+                if (loadFailed) File.Copy(configFile, configFile + ".bak", true);
                 File.WriteAllText(configFile, json);
+                loadFailed = false;
             }
             catch (Exception ex)
             {
@@ -177,6 +181,7 @@ namespace PandocGUI
     public class PresetManager
     {
         private string configFile;
+        private bool loadFailed;
         public List<ConversionPreset> Presets { get; private set; }
 
         public PresetManager(bool portableMode = false)
@@ -209,6 +214,7 @@ namespace PandocGUI
                 catch
                 {
                     Presets = new List<ConversionPreset>();
+                    loadFailed = true;
                 }
             }
         }
@@ -222,7 +228,9 @@ namespace PandocGUI
                 // Without this, a first save on a fresh profile, with no earlier TemplateManager
                 // run, would fail because the folder is missing.
                 Directory.CreateDirectory(Path.GetDirectoryName(configFile) );
+                if (loadFailed) File.Copy(configFile, configFile + ".bak", true);
                 File.WriteAllText(configFile, json);
+                loadFailed = false;
             }
             catch (Exception ex)
             {

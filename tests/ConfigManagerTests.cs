@@ -102,6 +102,21 @@ public class ConfigManagerTests : IDisposable
     }
 
     [Fact]
+    public void TheFirstSaveAfterAFailedLoadKeepsTheUnreadFileAsBak()
+    {
+        Directory.CreateDirectory(Dir);
+        File.WriteAllText(Path.Combine(Dir, "templates.json"), "[{ broken");
+        File.WriteAllText(Path.Combine(Dir, "presets.json"), "[{ broken");
+        var templates = new TemplateManager();
+        templates.AddTemplate(new Template());
+        templates.AddTemplate(new Template());
+        new PresetManager().AddPreset(new ConversionPreset());
+        Assert.Equal("[{ broken", File.ReadAllText(Path.Combine(Dir, "templates.json.bak")));
+        Assert.Equal("[{ broken", File.ReadAllText(Path.Combine(Dir, "presets.json.bak")));
+        Assert.Equal(2, new TemplateManager().Templates.Count);
+    }
+
+    [Fact]
     public void ReloadingWithNoFileKeepsTheList()
     {
         var manager = new TemplateManager();
