@@ -99,11 +99,11 @@ namespace PandocGUI
 
         private void EnsureDirectories()
         {
-            System.IO.Directory.CreateDirectory(templatesDir);
-            System.IO.Directory.CreateDirectory(Path.Combine(templatesDir, "html"));
-            System.IO.Directory.CreateDirectory(Path.Combine(templatesDir, "latex"));
-            System.IO.Directory.CreateDirectory(Path.Combine(templatesDir, "docx-reference"));
-            System.IO.Directory.CreateDirectory(Path.Combine(templatesDir, "css"));
+            Directory.CreateDirectory(templatesDir);
+            Directory.CreateDirectory(Path.Combine(templatesDir, "html"));
+            Directory.CreateDirectory(Path.Combine(templatesDir, "latex"));
+            Directory.CreateDirectory(Path.Combine(templatesDir, "docx-reference"));
+            Directory.CreateDirectory(Path.Combine(templatesDir, "css"));
         }
 
         public void LoadTemplates()
@@ -117,7 +117,7 @@ namespace PandocGUI
                     string json = File.ReadAllText(configFile);
                     // A file containing the JSON literal null deserializes to null, which is
                     // replaced by an empty list.
-                    Templates = System.Text.Json.JsonSerializer.Deserialize<List<Template>>(json) ?? new List<Template>();
+                    Templates = JsonSerializer.Deserialize<List<Template>>(json) ?? new List<Template>();
                 }
                 catch
                 {
@@ -134,7 +134,7 @@ namespace PandocGUI
             try
             {
                 var options = new JsonSerializerOptions { WriteIndented = true };
-                string json = System.Text.Json.JsonSerializer.Serialize(Templates, options);
+                string json = JsonSerializer.Serialize(Templates, options);
                 if (loadFailed) File.Copy(configFile, configFile + ".bak", true);
                 File.WriteAllText(configFile, json);
                 loadFailed = false;
@@ -209,7 +209,7 @@ namespace PandocGUI
                 try
                 {
                     string json = File.ReadAllText(configFile);
-                    Presets = System.Text.Json.JsonSerializer.Deserialize<List<ConversionPreset>>(json) ?? new List<ConversionPreset>();
+                    Presets = JsonSerializer.Deserialize<List<ConversionPreset>>(json) ?? new List<ConversionPreset>();
                 }
                 catch
                 {
@@ -224,7 +224,7 @@ namespace PandocGUI
             try
             {
                 var options = new JsonSerializerOptions { WriteIndented = true };
-                string json = System.Text.Json.JsonSerializer.Serialize(Presets, options);
+                string json = JsonSerializer.Serialize(Presets, options);
                 // Without this, a first save on a fresh profile, with no earlier TemplateManager
                 // run, would fail because the folder is missing.
                 Directory.CreateDirectory(Path.GetDirectoryName(configFile) );
